@@ -469,10 +469,9 @@ namespace ResponsiveSoldiers
                 _minResponseTime = JsonConvert.DeserializeObject<RSConfig>(File.ReadAllText(_configPath)).MinResponseDelay;
                 _maxResponseTime = JsonConvert.DeserializeObject<RSConfig>(File.ReadAllText(_configPath)).MaxResponseDelay;
 
-                // The clamped result is discarded, so _percentage keeps whatever value the file
-                // held; a value above 100 ends up above 1 after the division and every roll then
-                // passes.
-                MBMath.ClampFloat(_percentage, 0f, 100f);
+                // A value outside 0 to 100 is held at the nearer end, so _percentage ends up
+                // from 0 to 1 after the division.
+                _percentage = MBMath.ClampFloat(_percentage, 0f, 100f);
                 
                 // The config gives a percentage (100 means everyone) but the roll in
                 // ProcessSelection/ProcessResponders draws from 0 to 1, so it is scaled here; 75
