@@ -104,10 +104,10 @@ namespace ResponsiveSoldiers.Tests
             foreach (List<Voice> yells in soldiers.Select(soldier => soldier.ToList()))
             {
                 Assert.All(yells, voice => Assert.Equal("Yell", voice.Kind));
-                AssertDelays(yells.Take(1), 1.65, 0.7, 1.2);
+                AssertDelays(new[] { yells[0] }, 1.65, 0.7, 1.2);
                 for (int i = 1; i < yells.Count; i++)
                 {
-                    AssertDelays(yells.Skip(i).Take(1), yells[i - 1].Time, 2, 4);
+                    AssertDelays(new[] { yells[i] }, yells[i - 1].Time, 2, 4);
                 }
 
                 // Each yells again before the victory; after it, a yell already queued may still come, but no more.
