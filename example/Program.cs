@@ -175,6 +175,9 @@ namespace ResponsiveSoldiers.Example
                     Agent.Main = null;
                     break;
                 case "battle":
+                    // As in the game, the module sees a frame with no mission before the next one starts.
+                    Mission.Current = null;
+                    Tick();
                     StartBattle();
                     break;
                 default:

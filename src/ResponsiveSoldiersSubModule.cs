@@ -253,12 +253,16 @@ namespace ResponsiveSoldiers
                     if (formation._currentMovement != formation._previousMovement)
                     {
                         formation._previousMovement = formation._currentMovement;
+                        formation._previousX = formation._currentX;
+                        formation._previousY = formation._currentY;
                         trigger = true;
                     }
                     // Facing
                     else if (formation._currentFacing != formation._previousFacing)
                     {
                         formation._previousFacing = formation._currentFacing;
+                        formation._previousFacingDirection = formation._currentFacingDirection;
+                        formation._canBarkFacingEnemy = !formation._currentFacing.Equals(FacingOrder.FacingOrderLookAtEnemy);
                         trigger = true;
                     }
                     // Arrangement
@@ -435,12 +439,13 @@ namespace ResponsiveSoldiers
                         if (
                             respondingAgent._rsFormation._currentMovement.Equals(MovementOrder.MovementOrderCharge)
                                 && !Mission.Current.GetMissionBehaviour<BattleEndLogic>().PlayerVictory
+                                && _respondingAgents.FindLast(queuedAgent => queuedAgent._agent == respondingAgent._agent) == respondingAgent
                        )
                         {
                             // While the formation is still charging and the player has not won,
-                            // the entry is rearmed instead of removed, so each soldier keeps
-                            // yelling every 2 to 4 seconds until the order changes or the agent
-                            // goes inactive.
+                            // the soldier's latest entry is rearmed instead of removed, so each
+                            // soldier keeps one yell every 2 to 4 seconds until the order changes
+                            // or the agent goes inactive.
                             respondingAgent._initialTime = MissionTime.Now.ToSeconds;
                             respondingAgent._timeDelay = MBRandom.RandomFloatRanged(2f, 4f);
                         }
@@ -551,7 +556,7 @@ namespace ResponsiveSoldiers
             _previousFiring = _currentFiring;
             _previousRiding = _currentRiding;
             _previousFacingDirection = _currentFacingDirection;
-            _canBarkFacingEnemy = false;
+            _canBarkFacingEnemy = !_currentFacing.Equals(FacingOrder.FacingOrderLookAtEnemy);
         }
     }
 

@@ -91,6 +91,10 @@ namespace ResponsiveSoldiers.Tests
             List<Voice> answers = voices.Where(voice => voice.Time >= 1.65).ToList();
             Assert.Equal(new[] { "Infantry 1: HorseRally", "Infantry 2: HorseRally", "Infantry 3: HorseRally", "Infantry 4: HorseRally" }, Said(answers));
             AssertDelays(answers, 1.65, 0.7, 1.2);
+
+            // A move after a stop, and each new facing, are answered once: four orders from 1.65.
+            List<Voice> orders = Play("select Cavalry", "select Infantry", "wait 1.5", "stop", "move 5 5", "wait 0.5", "face 1 0", "wait 0.5", "face 0 -1", "wait 1.5").Voices;
+            Assert.Equal(Enumerable.Range(1, 4).SelectMany(i => Enumerable.Repeat("Infantry " + i + ": HorseRally", 4)), Said(orders.Where(voice => voice.Time >= 1.65)));
         }
 
         [Fact]
@@ -114,6 +118,17 @@ namespace ResponsiveSoldiers.Tests
                 Assert.True(yells.Count(voice => voice.Time < 7.75) >= 2);
                 Assert.InRange(yells.Count(voice => voice.Time >= 7.75), 0, 1);
             }
+
+            // Two more orders while charging are answered once each, and leave one yell every 2 to 4 seconds.
+            foreach (List<Voice> yells in Play("select Infantry", "select Cavalry", "wait 1.5", "charge", "arrange shieldwall", "arrange line", "wait 12").Voices
+                .Where(voice => voice.Time >= 1.65).GroupBy(voice => voice.Soldier).Select(soldier => soldier.ToList()))
+            {
+                Assert.True(yells.Count >= 5);
+                for (int i = 4; i < yells.Count; i++)
+                {
+                    AssertDelays(new[] { yells[i] }, yells[i - 1].Time, 2, 4);
+                }
+            }
         }
 
         [Fact]
@@ -132,7 +147,8 @@ namespace ResponsiveSoldiers.Tests
             List<Voice> voices = Play(
                 "select Infantry", "select Ranged", "kill Ranged 1", "wait 2",
                 "select Cavalry", "charge", "leave", "wait 2",
-                "battle", "select HorseArcher", "wait 4").Voices;
+                "battle", "select HorseArcher", "wait 4",
+                "battle", "select Infantry", "wait 2").Voices;
 
             Assert.Equal(new[] { "Ranged 2: HorseRally", "Ranged 3: HorseRally" }, Said(voices));
         }
