@@ -370,7 +370,7 @@ namespace ResponsiveSoldiers
         /// </summary>
         private void RespondToSelection(List<Agent> agents, SkinVoiceManager.SkinVoiceType voiceType)
         {
-            foreach (Agent agent in agents.ToList<Agent>())
+            foreach (Agent agent in agents)
             {
                 _selectedAgents.Add(new SelectedAgent(
                     agent, MissionTime.Now.ToSeconds, MBRandom.RandomFloatRanged(_minResponseTime, _maxResponseTime), voiceType)
@@ -384,7 +384,7 @@ namespace ResponsiveSoldiers
         /// </summary>
         private void RespondToOrder(List<Agent> agents, SkinVoiceManager.SkinVoiceType voiceType, RSFormation myFormation)
         {
-            foreach (Agent agent in agents.ToList<Agent>())
+            foreach (Agent agent in agents)
             {
                 _respondingAgents.Add(new RespondingAgent(
                     agent, MissionTime.Now.ToSeconds, MBRandom.RandomFloatRanged(_minResponseTime, _maxResponseTime), voiceType, myFormation)
@@ -394,7 +394,7 @@ namespace ResponsiveSoldiers
 
         private void ProcessSelection()
         {
-            foreach (SelectedAgent selectedAgent in _selectedAgents.ToList<SelectedAgent>())
+            foreach (SelectedAgent selectedAgent in _selectedAgents.ToList())
             {
                 // Agents can die or leave between being queued and their delay running out; those
                 // entries are dropped without speaking.
@@ -418,7 +418,7 @@ namespace ResponsiveSoldiers
 
         private void ProcessResponders()
         {
-            foreach (RespondingAgent respondingAgent in _respondingAgents.ToList<RespondingAgent>())
+            foreach (RespondingAgent respondingAgent in _respondingAgents.ToList())
             {
                 if (respondingAgent._agent == null || !respondingAgent._agent.IsActive())
                 {
