@@ -116,7 +116,7 @@ namespace ResponsiveSoldiers
 
             if (_selectedAgents.Count > 0)
             {
-                ProcessSelection();
+                ProcessSelectedAgents();
             }
 
             // Process order responses
@@ -382,17 +382,17 @@ namespace ResponsiveSoldiers
         /// The formation is kept with each entry so ProcessResponders can see whether it is still
         /// charging.
         /// </summary>
-        private void RespondToOrder(List<Agent> agents, SkinVoiceManager.SkinVoiceType voiceType, RSFormation myFormation)
+        private void RespondToOrder(List<Agent> agents, SkinVoiceManager.SkinVoiceType voiceType, RSFormation rsFormation)
         {
             foreach (Agent agent in agents)
             {
                 _respondingAgents.Add(new RespondingAgent(
-                    agent, MissionTime.Now.ToSeconds, MBRandom.RandomFloatRanged(_minResponseTime, _maxResponseTime), voiceType, myFormation)
+                    agent, MissionTime.Now.ToSeconds, MBRandom.RandomFloatRanged(_minResponseTime, _maxResponseTime), voiceType, rsFormation)
                     );
             }
         }
 
-        private void ProcessSelection()
+        private void ProcessSelectedAgents()
         {
             foreach (SelectedAgent selectedAgent in _selectedAgents.ToList())
             {
@@ -479,7 +479,7 @@ namespace ResponsiveSoldiers
                 _percentage = MBMath.ClampFloat(_percentage, 0f, 100f);
                 
                 // The config gives a percentage (100 means everyone) but the roll in
-                // ProcessSelection/ProcessResponders draws from 0 to 1, so it is scaled here; 75
+                // ProcessSelectedAgents/ProcessResponders draws from 0 to 1, so it is scaled here; 75
                 // becomes 0.75, letting about three in four agents speak.
                 _percentage /= 100f;
             }
